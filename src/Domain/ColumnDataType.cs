@@ -1,0 +1,11 @@
+namespace Syrofen.SCADA.Domain
+{
+    public enum ColumnDataType
+    {
+        Unknown,
+        Boolean,
+        DateTime,
+        Double,
+        InformixTextString
+    }
+}

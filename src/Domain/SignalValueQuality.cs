@@ -1,0 +1,9 @@
+namespace Syrofen.SCADA.Domain
+{
+    public enum SignalValueQuality
+    {
+        Good,
+        Uncertain,
+        Bad
+    }
+}

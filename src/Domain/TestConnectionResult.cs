@@ -1,0 +1,8 @@
+namespace Syrofen.SCADA.Domain
+{
+    public enum TestConnectionResult
+    {
+        Success,
+        ConnectionFailed
+    }
+}

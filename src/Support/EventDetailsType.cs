@@ -1,0 +1,7 @@
+namespace Syrofen.Support.Support
+{
+    public enum EventDetailsType
+    {
+        Verbose
+    }
+}
