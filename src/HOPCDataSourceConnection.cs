@@ -154,7 +154,7 @@ namespace Syrofen.SCADA.Domain.HOPC
             {
                 //2. Validate the Server Item ID
                 int errorCode = OPCServer.GetItemHandles(itemIds, itemClientHandles, out itemServerHandles, out itemError);
-                if (OPC.HRESULTS.Failed(errorCode))
+                if (OPC.HRESULTS.Failed(errorCode) || OPC.HRESULTS.Failed(errorCode = itemError[0]))
                 {
                     HandleError(GetErrorDescription(errorCode) + string.Format(" when reading historical signal item handles for server {0}.", OPCServerName), null);
                     yield break;
@@ -168,7 +168,7 @@ namespace Syrofen.SCADA.Domain.HOPC
                 int numValues = Math.Max(Convert.ToInt32(signalTimeSpan.TotalSeconds / 600d), 100);
 
                 errorCode = OPCServer.ReadRaw(opcFromDateTime, opcToDateTime, numValues, returnBounds, itemServerHandles, out itemValues, out itemError);
-                if (OPC.HRESULTS.Failed(errorCode))
+                if (OPC.HRESULTS.Failed(errorCode) || OPC.HRESULTS.Failed(errorCode = itemError[0]))
                 {
                     HandleError(GetErrorDescription(errorCode) + string.Format(" when reading raw signal data for server {0}.", OPCServerName), null);
                     yield break;
@@ -286,14 +286,16 @@ namespace Syrofen.SCADA.Domain.HOPC
                 //Check the Status
                 StatusInfo statusInfo = null;
                 // Status values are only logged; the connection is not rejected on them.
-                OPCServer.GetHistorianStatus(ref statusInfo);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.BuildNumber: '" + statusInfo.BuildNumber.ToString() + "'.", EventDetailsType.Verbose);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.MajorVersion: '" + statusInfo.MajorVersion.ToString() + "'.", EventDetailsType.Verbose);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.MaxReturnValues: '" + statusInfo.MaxReturnValues.ToString() + "'.", EventDetailsType.Verbose);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.MinorVersion: '" + statusInfo.MinorVersion.ToString() + "'.", EventDetailsType.Verbose);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.Status: '" + statusInfo.Status.ToString() + "'.", EventDetailsType.Verbose);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.StatusString: '" + statusInfo.StatusString.ToString() + "'.", EventDetailsType.Verbose);
-                EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() VendorInfo.StatusString: '" + statusInfo.VendorInfo.ToString() + "'.", EventDetailsType.Verbose);
+                if (!OPC.HRESULTS.Failed(OPCServer.GetHistorianStatus(ref statusInfo)))
+                {
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.BuildNumber: '" + statusInfo.BuildNumber.ToString() + "'.", EventDetailsType.Verbose);
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.MajorVersion: '" + statusInfo.MajorVersion.ToString() + "'.", EventDetailsType.Verbose);
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.MaxReturnValues: '" + statusInfo.MaxReturnValues.ToString() + "'.", EventDetailsType.Verbose);
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.MinorVersion: '" + statusInfo.MinorVersion.ToString() + "'.", EventDetailsType.Verbose);
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.Status: '" + statusInfo.Status.ToString() + "'.", EventDetailsType.Verbose);
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() StatusInfo.StatusString: '" + statusInfo.StatusString + "'.", EventDetailsType.Verbose);
+                    EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::OpenImplCore() VendorInfo.StatusString: '" + statusInfo.VendorInfo + "'.", EventDetailsType.Verbose);
+                }
                 AfterOpenImpl();
             }
             catch (InvalidCastException exc)

@@ -106,7 +106,6 @@ namespace OPCHDA.NET
             {
                 return HRESULTS.E_FAIL;
             }
-            // MaxReturnValues 0: no limit of the server's own.
             statusInfo = new StatusInfo { MajorVersion = 1, BuildNumber = 1, Status = 1, StatusString = "Up", VendorInfo = "Stand-in historian " + m_serverName + ".csv" };
             return HRESULTS.S_OK;
         }

@@ -151,6 +151,8 @@ namespace Syrofen.SCADA.Domain.HOPC.Tests
             Assert.Equal(7.0, Assert.Single(Read(dataSource, "Pump.Count", 1)).Value);
             Assert.Null(Assert.Single(Read(dataSource, "Pump.Gap", 1)).Value);
             Assert.Contains(TextManager.Current["ReadSignalValues_Problem", ServerName, "Pump.Gap", TextManager.Current["UnusableColumnDataType"]], m_log.Text);
+            Assert.Empty(Read(dataSource, "No.Such.Signal", 1));
+            Assert.Contains("(0xC0040007) when reading", m_log.Text);
         }
 
         [Fact]
