@@ -102,8 +102,8 @@ namespace Syrofen.SCADA.Domain.HOPC
             EventLogger.Instance.LogDebugEvent(":HOPCDataSourceConnection::ReadSignalsPresentInSource() called for table '" + tableName + "'.", EventDetailsType.Verbose);
 
             OPCHDABrowser browser;
-            int[] temporaryKey;
-            int errorCode = OPCServer.CreateBrowse(null, out browser, out temporaryKey);
+            int[] filterErrors;
+            int errorCode = OPCServer.CreateBrowse(null, out browser, out filterErrors);
             if (OPC.HRESULTS.Failed(errorCode))
             {
                 HandleError(GetErrorDescription(errorCode) + string.Format(" when browsing historical server {0}.", OPCServerName), null);
