@@ -21,13 +21,13 @@ namespace Syrofen.SCADA.Domain.HOPC
         private string m_hostName;
         private string m_opcServerName;
 
-        #region contructor
+        #region constructor
         public HOPCDataSourceConnection(string hostName, string opcServerName)
         {
             m_hostName = hostName;
             m_opcServerName = opcServerName;
         }
-        #endregion contructor
+        #endregion constructor
 
         #region static methods
         /// <summary>
